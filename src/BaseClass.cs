@@ -1,0 +1,6 @@
+namespace PDPControl
+{
+    class BaseClass
+    {
+    }
+}
