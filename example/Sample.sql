@@ -7,7 +7,7 @@ insert into tbUserPriv values(1,'DevAdmin');
 insert into tbConfigColumn values('device','list','设备名称','devicename',120,'center','1',1),('device','list','类型','devtype',null,null,'2',2);
 insert into tbFlowListColumn values('repair','标题','title',200,'left',1),('repair','紧急','urgent',80,null,2);
 insert into tbFlowSearch values('repair','标题','input',null,'title',1),('repair','设备','select','ConnMain:FlowListSql:GetMyDevices:UserNum','deviceid',2),('repair','状态','checkboxgroup',null,'state',3);
-insert into tbTableEditColumn values('tbdevice','编号','deviceid','1',null,null,null,null,null,1),('tbdevice','设备名称','devicename','0','input',null,null,150,'1',2),
+insert into tbTableEditColumn values('tbdevice','编号','deviceID','1',null,null,null,null,null,1),('tbdevice','设备名称','devicename','0','input',null,null,150,'1',2),
   ('tbdevice','类型','devtype','0','select','{"1":"空调","2":"电脑"}',100,null,'0',3),('tbdevice','使用人','usernum','0','input',null,80,null,null,4);
 insert into tbFlow values('repair','报修');
 insert into tbFlowNode values('repair','N1','报修',1),('repair','N2','维修',2),('repair','N3','验收',3);

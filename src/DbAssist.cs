@@ -1,6 +1,7 @@
 using DBAdapte;
 using Linger.Common;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 
@@ -20,15 +21,15 @@ namespace PDPControl
 
     class DbAssist
     {
-        static Dictionary<string, XmlHelper> dicHelper;
+        static ConcurrentDictionary<string, XmlHelper> dicHelper = new ConcurrentDictionary<string, XmlHelper>();
         public static XmlHelper GetXmlObj(string strFile)
         {
             if (dicHelper == null)
-                dicHelper = new Dictionary<string, XmlHelper>();
+                dicHelper = new ConcurrentDictionary<string, XmlHelper>();
             if (!dicHelper.ContainsKey(strFile))
             {
                 XmlHelper helper = new XmlHelper(strFile);
-                dicHelper.Add(strFile, helper);
+                dicHelper.TryAdd(strFile, helper);
             }
             return dicHelper[strFile];
         }

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace PDPControl
 {
@@ -58,7 +59,11 @@ namespace PDPControl
             foreach (KeyValuePair<string, Dictionary<string, string>> pair in dicConds)
             {
                 Dictionary<string, string> dicItem = pair.Value;
-                strConditions += adapter.GetSQL(" and " + pair.Key + GetOperator(dicItem["r"]), dicItem["v"]);
+                //字段须为列名；{{0}}处的值在引号内，单引号成对，in的各值各加引号
+                if (!Regex.IsMatch(pair.Key, @"^\w+(\.\w+)?$")) throw new ArgumentException("查询字段无效: " + pair.Key);
+                string strValue = dicItem["r"] == "e" ? dicItem["v"] : (dicItem["v"] ?? string.Empty).Replace("'", "''");
+                if (dicItem["r"] == "i") strValue = "'" + strValue.Replace(",", "','") + "'";
+                strConditions += adapter.GetSQL(" and " + pair.Key + GetOperator(dicItem["r"]), strValue);
             }
             return strConditions;
         }

@@ -2,6 +2,7 @@ using Linger.Common;
 using Newtonsoft.Json;
 using PDP2;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -31,7 +32,7 @@ namespace PDPControl
     {
         public static string strXmlFile = "PDPControl.xml";
         public static XmlHelper helper = new XmlHelper(strXmlFile);
-        public static Dictionary<string, string> dicIdentity = new Dictionary<string, string>();
+        public static ConcurrentDictionary<string, string> dicIdentity = new ConcurrentDictionary<string, string>();
 
         public string[] GetData(string strTable, string strCondition)
         {
@@ -45,7 +46,7 @@ namespace PDPControl
                 {   //是否自增               
                     if (!dicIdentity.ContainsKey(strTable))
                     {
-                        dicIdentity.Add(strTable, lsRes[1]);
+                        dicIdentity.TryAdd(strTable, lsRes[1].ToLower());
                     }
                     continue;
                 }
@@ -134,11 +135,25 @@ namespace PDPControl
             }
         }
 
+        //自增列名，取自该表的配置；所传列须为配置中的列
+        private static string GetIdentity(string strTable, IEnumerable<string> lsKey)
+        {
+            List<string> lsColumnSlot = new List<string>();
+            foreach (List<string> lsRes in DbAssist.GetDataListEx(strXmlFile, "GetTableEditColumn", strTable.ToLower()))
+            {
+                lsColumnSlot.Add(lsRes[1].ToLower());
+                if (lsRes[2] == "1") dicIdentity.TryAdd(strTable, lsRes[1].ToLower());
+            }
+            List<string> lsUnknown = lsKey.Except(lsColumnSlot).ToList();
+            if (lsUnknown.Count > 0) throw new ArgumentException("未配置的列: " + string.Join(",", lsUnknown));
+            return dicIdentity[strTable];
+        }
+
         public string[] AddData(string strTable, string strColumnData)
         {
             Dictionary<string, string> dicColumn = JsonConvert.DeserializeObject<Dictionary<string, string>>(strColumnData);
             //主键是否存在，如果存在，则从dicColumn中除去
-            string strIdentity = dicIdentity[strTable];
+            string strIdentity = GetIdentity(strTable, dicColumn.Keys);
             if (dicColumn.Keys.Contains(strIdentity))
             {
                 dicColumn.Remove(strIdentity);
@@ -159,7 +174,7 @@ namespace PDPControl
             List<string> lsDataItem = new List<string>();
             string strIdentity = "";
             Dictionary<string, string> dicColumn = JsonConvert.DeserializeObject<Dictionary<string, string>>(strColumnData);
-            string strIdentityName = dicIdentity[strTable];
+            string strIdentityName = GetIdentity(strTable, dicColumn.Keys);
             foreach (KeyValuePair<string, string> pair in dicColumn)
             {
                 if (pair.Key.Equals(strIdentityName))
@@ -177,7 +192,7 @@ namespace PDPControl
             DBAdapte.DBAdapter adapter = YshGrid.GetCurrDBManager().GetDBAdapter("ConnMain");
             string strIdentity = "";
             Dictionary<string, string> dicColumn = JsonConvert.DeserializeObject<Dictionary<string, string>>(strColumnData);
-            string strIdentityName = dicIdentity[strTable];
+            string strIdentityName = GetIdentity(strTable, new string[0]);
             if (dicColumn.Keys.Contains(strIdentityName))
             {
                 strIdentity = strIdentityName + "='" + (dicColumn[strIdentityName] ?? string.Empty).Replace("'", "''") + "'";

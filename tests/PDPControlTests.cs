@@ -87,6 +87,7 @@ namespace PDPControl.Tests
             Assert.Equal("state", Column(arr[0], "key").Last());
             Assert.Equal(new[] { "1" }, Column(arr[1], "itemid"));
             Assert.Equal(new[] { "维修" }, Column(arr[1], "state"));
+            Assert.Equal("[]", new FlowSearchControl().GetSearchListInfo("repair", "SearchRepair", "{\"title\":{\"r\":\"l\",\"v\":\"it's\"}}")[1]);
         }
 
         [Fact]
@@ -115,9 +116,8 @@ namespace PDPControl.Tests
 
         private static string Add(string strName)
         {
-            TableEditControl control = new TableEditControl();
-            control.GetData("tbDevice", null);
-            string[] arr = control.AddData("tbDevice", "{\"deviceid\":\"1\",\"devicename\":\"" + strName + "\",\"devtype\":\"\",\"usernum\":\"9\"}");
+            TableEditControl.dicIdentity.Clear();
+            string[] arr = new TableEditControl().AddData("tbDevice", "{\"deviceid\":\"1\",\"devicename\":\"" + strName + "\",\"devtype\":\"\",\"usernum\":\"9\"}");
             Assert.Equal("deviceid", arr[0]);
             return arr[1];
         }
