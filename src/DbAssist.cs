@@ -24,8 +24,6 @@ namespace PDPControl
         static ConcurrentDictionary<string, XmlHelper> dicHelper = new ConcurrentDictionary<string, XmlHelper>();
         public static XmlHelper GetXmlObj(string strFile)
         {
-            if (dicHelper == null)
-                dicHelper = new ConcurrentDictionary<string, XmlHelper>();
             if (!dicHelper.ContainsKey(strFile))
             {
                 XmlHelper helper = new XmlHelper(strFile);
