@@ -172,32 +172,32 @@ namespace PDPControl
         {
             DBAdapte.DBAdapter adapter = YshGrid.GetCurrDBManager().GetDBAdapter("ConnMain");
             List<string> lsDataItem = new List<string>();
-            string strIdentity = "";
+            string strWhere = "";
             Dictionary<string, string> dicColumn = JsonConvert.DeserializeObject<Dictionary<string, string>>(strColumnData);
             string strIdentityName = GetIdentity(strTable, dicColumn.Keys);
             foreach (KeyValuePair<string, string> pair in dicColumn)
             {
                 if (pair.Key.Equals(strIdentityName))
                 {
-                    strIdentity = pair.Key + "='" + (pair.Value ?? string.Empty).Replace("'", "''") + "'";
+                    strWhere = pair.Key + "='" + (pair.Value ?? string.Empty).Replace("'", "''") + "'";
                 }
                 else lsDataItem.Add(pair.Key + "=" + (string.IsNullOrEmpty(pair.Value) ? "null" : "'" + pair.Value.Replace("'", "''") + "'"));
             }
-            string strSql = string.Format("update {0} set {1} where {2}", strTable, string.Join(",", lsDataItem), strIdentity);
+            string strSql = string.Format("update {0} set {1} where {2}", strTable, string.Join(",", lsDataItem), strWhere);
             return adapter.ExecuteCommand(strSql) == 1;
         }
 
         public bool DeleteData(string strTable, string strColumnData)
         {
             DBAdapte.DBAdapter adapter = YshGrid.GetCurrDBManager().GetDBAdapter("ConnMain");
-            string strIdentity = "";
+            string strWhere = "";
             Dictionary<string, string> dicColumn = JsonConvert.DeserializeObject<Dictionary<string, string>>(strColumnData);
             string strIdentityName = GetIdentity(strTable, new string[0]);
             if (dicColumn.Keys.Contains(strIdentityName))
             {
-                strIdentity = strIdentityName + "='" + (dicColumn[strIdentityName] ?? string.Empty).Replace("'", "''") + "'";
+                strWhere = strIdentityName + "='" + (dicColumn[strIdentityName] ?? string.Empty).Replace("'", "''") + "'";
             }           
-            string strSql = string.Format("delete from {0} where {1}", strTable, strIdentity);
+            string strSql = string.Format("delete from {0} where {1}", strTable, strWhere);
             return adapter.ExecuteCommand(strSql) == 1;
         }
     }
