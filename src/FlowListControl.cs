@@ -78,8 +78,8 @@ namespace PDPControl
                     con.AddSubCondition(new FlowServer.FlowHistoryCondition(4, dtNow, DBSearch.CompareEnum.LessThen));
                     if (!string.IsNullOrEmpty(strOperation))
                         con.AddSubCondition(new FlowServer.FlowHistoryCondition(3, strOperation));
-                    Dictionary<string, FlowServer.ItemFlowHisList> lsHistory = fs.GetHistoryList(strFlowID, con);
-                    foreach (KeyValuePair<string, FlowServer.ItemFlowHisList> pair in lsHistory) lsReturn.Add(pair.Key);
+                    Dictionary<string, FlowServer.ItemFlowHisList> dicHistory = fs.GetHistoryList(strFlowID, con);
+                    foreach (KeyValuePair<string, FlowServer.ItemFlowHisList> pair in dicHistory) lsReturn.Add(pair.Key);
                     break;
                 case "mynode":
                     GudUsing.EnumHelper.AddSkipSame(lsReturn, fs.GetCurrentItems(strFlowID, strArg, user.UserNum.ToString()));

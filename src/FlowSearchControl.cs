@@ -128,8 +128,8 @@ namespace PDPControl
                     foreach (FlowServer.FlowHistoryCondition con in lsHisCon) com.AddSubCondition(con);
                     c = com;
                 }
-                Dictionary<string, FlowServer.ItemFlowHisList> lsHistory = fs.GetHistoryList(strFlow, c);
-                foreach (KeyValuePair<string, FlowServer.ItemFlowHisList> pair in lsHistory) { lsItems.Add(pair.Key); }
+                Dictionary<string, FlowServer.ItemFlowHisList> dicHistory = fs.GetHistoryList(strFlow, c);
+                foreach (KeyValuePair<string, FlowServer.ItemFlowHisList> pair in dicHistory) { lsItems.Add(pair.Key); }
             }
             if (lsStayNode.Count > 0)
             {
