@@ -74,8 +74,7 @@ namespace PDPControl
             {
                 while (reader.Read())
                 {
-                    ModuleInfo info = GetModuleInfoFromReader(reader);
-                    lstInfo.Add(info);
+                    lstInfo.Add(GetModuleInfoFromReader(reader));
                 }
             }
             return lstInfo;

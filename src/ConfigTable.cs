@@ -28,8 +28,7 @@ namespace PDPControl
                 }
                 lsColumn.Add(column);
             }
-            string strJson = JsonConvert.SerializeObject(lsColumn, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
-            return strJson;
+            return JsonConvert.SerializeObject(lsColumn, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
         }
     }
 }

@@ -26,8 +26,7 @@ namespace PDPControl
         {
             if (!dicHelper.ContainsKey(strFile))
             {
-                XmlHelper helper = new XmlHelper(strFile);
-                dicHelper.TryAdd(strFile, helper);
+                dicHelper.TryAdd(strFile, new XmlHelper(strFile));
             }
             return dicHelper[strFile];
         }
