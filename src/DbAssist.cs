@@ -24,11 +24,7 @@ namespace PDPControl
         static ConcurrentDictionary<string, XmlHelper> dicHelper = new ConcurrentDictionary<string, XmlHelper>();
         public static XmlHelper GetXmlObj(string strFile)
         {
-            if (!dicHelper.ContainsKey(strFile))
-            {
-                dicHelper.TryAdd(strFile, new XmlHelper(strFile));
-            }
-            return dicHelper[strFile];
+            return dicHelper.GetOrAdd(strFile, f => new XmlHelper(f));
         }
 
         public static DBAdapter GetAdapter(DbConnect dc)

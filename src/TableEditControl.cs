@@ -44,10 +44,7 @@ namespace PDPControl
                 lsColumnSlot.Add(lsRes[1].ToLower());
                 if (lsRes[2] == "1")
                 {   //是否自增               
-                    if (!dicIdentity.ContainsKey(strTable))
-                    {
-                        dicIdentity.TryAdd(strTable, lsRes[1].ToLower());
-                    }
+                    dicIdentity.TryAdd(strTable, lsRes[1].ToLower());
                     continue;
                 }
                 Column column = new Column()
